@@ -15,6 +15,18 @@ public enum CharacterDefaultSubstate
     Slipping,
 }
 
+public struct PlayerCharacterInputs
+{
+    public float moveAxisForward;
+    public float moveAxisRight;
+    public Quaternion cameraRotation;
+    public bool jumpDown;
+    public bool slideDown;
+    public bool resetDown;
+    public bool boostDown;
+    public bool jetpackDown;
+}
+
 public class CharacterController : MonoBehaviour, ICharacterController
 {
     [Header("References")]
