@@ -115,6 +115,11 @@ public class CharacterController : MonoBehaviour, ICharacterController
             currentEnergy -= boostingEnergyLoss * Time.deltaTime;
         }
 
+        if (currentEnergy < minEnergy)
+        {
+            currentEnergy = minEnergy;
+        }
+
     }
 
     #region State Transition
