@@ -43,6 +43,16 @@ public class JobTests
     }
 
     [Fact]
+    public void EveryScriptStandsInAFileOfItsNameSoTheEditorCanAttachIt()
+    {
+        string src = Path.Combine(AppContext.BaseDirectory, "../../../../src");
+        foreach (Type script in typeof(CharacterInput).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(MonoBehaviour))))
+        {
+            Assert.Single(Directory.GetFiles(src, script.Name + ".cs", SearchOption.AllDirectories));
+        }
+    }
+
+    [Fact]
     public void WalkMovesRelativeToTheCameraAt10AndFacesItsWay()
     {
         Camera.main.transform.rotation = Quaternion.AngleAxis(90f, Vector3.up);
@@ -83,6 +93,10 @@ public class JobTests
         Assert.Null(Hud("Substate"));
         Assert.True(Motor.Velocity.magnitude > 20f);
         Assert.True(Find("Slide Particles").GetComponent<ParticleSystem>().isPlaying);
+        float energy = Scene0.Player.currentEnergy;
+        Hold(10, "w", "leftShift");
+        Assert.Equal(CharacterDefaultSubstate.None, Scene0.Player.currentCharacterDefaultSubstate);
+        Assert.Equal(energy, Scene0.Player.currentEnergy);
         Hold(150);
         Assert.Equal("Default", Hud("State"));
         Assert.False(Find("Slide Particles").GetComponent<ParticleSystem>().isPlaying);

@@ -289,7 +289,7 @@ public class CharacterController : MonoBehaviour, ICharacterController
 
 
         // Check if boosting is true and not energy-draining Jetpack-Boost, and whether the character is on ground and has enough energy, and whether the character is moving (inputs-wise).
-        if (currentCharacterDefaultSubstate != CharacterDefaultSubstate.Boosting && inputs.boostDown && motor.GroundingStatus.IsStableOnGround && currentEnergy > minEnergy && moveInputVector.magnitude > 0)
+        if (currentCharacterState == CharacterState.Default && currentCharacterDefaultSubstate != CharacterDefaultSubstate.Boosting && inputs.boostDown && motor.GroundingStatus.IsStableOnGround && currentEnergy > minEnergy && moveInputVector.magnitude > 0)
         {
             TransitionToDefaultSubstate(CharacterDefaultSubstate.Boosting);
         }
@@ -301,7 +301,7 @@ public class CharacterController : MonoBehaviour, ICharacterController
 
 
 
-        if (currentCharacterDefaultSubstate != CharacterDefaultSubstate.Jetpacking && inputs.jetpackDown && motor.GroundingStatus.FoundAnyGround == false && currentEnergy > minEnergy)
+        if (currentCharacterState == CharacterState.Default && currentCharacterDefaultSubstate != CharacterDefaultSubstate.Jetpacking && inputs.jetpackDown && motor.GroundingStatus.FoundAnyGround == false && currentEnergy > minEnergy)
         {
             TransitionToDefaultSubstate(CharacterDefaultSubstate.Jetpacking);
         }
@@ -341,7 +341,7 @@ public class CharacterController : MonoBehaviour, ICharacterController
                     }
 
                     // Resets the rotation of the character's mesh
-                    pivot.rotation = new Quaternion(0, 0, 0, 0);
+                    pivot.rotation = Quaternion.identity;
 
                     break;
                 }

@@ -89,7 +89,7 @@ public class CharacterInput : MonoBehaviour
 
     private void OnEnable()
     {
-        input = new InputActions();
+        input ??= new InputActions();
         input.Character.Enable();
         
         //Inputy z "New Input System"
