@@ -18,7 +18,6 @@ public class EnergyBar : MonoBehaviour
 
     void GetCurrentFill()
     {
-        float fillAmount = (float)current / (float)max;
-        mask.fillAmount = fillAmount;
+        mask.fillAmount = current / max;
     }
 }
