@@ -33,7 +33,7 @@ public class CharacterInput : MonoBehaviour
     private void Update()
     {
         HandleJumpInput();
-        HandleBoostInput();
+        HandleSlideInput();
         HandleCharacterInput();
     }
 
@@ -70,7 +70,7 @@ public class CharacterInput : MonoBehaviour
         }
         
     }
-    private void HandleBoostInput()
+    private void HandleSlideInput()
     {
         if (canSlide && SlideIsPressed)
         {
