@@ -149,9 +149,9 @@ public class CharacterController : MonoBehaviour, ICharacterController
                 break;
             case CharacterState.Sliding:
                 // Slide boost
-                var x = Mathf.InverseLerp(speedNeededToSlide, maxBoostMoveSpeed, motor.Velocity.magnitude);
-                x = slideInitialBoost + (x * slideInitialBoost);
-                AddVelocity(motor.Velocity.normalized * x);
+                var slideBoost = Mathf.InverseLerp(speedNeededToSlide, maxBoostMoveSpeed, motor.Velocity.magnitude);
+                slideBoost = slideInitialBoost + (slideBoost * slideInitialBoost);
+                AddVelocity(motor.Velocity.normalized * slideBoost);
 
                 drag = slidingDrag;
                 slideParticles.Play();
